@@ -1,0 +1,393 @@
+using BackUp.App.Library;
+using BackUp.App.Library.Data;
+using BackUp.App.Library.Data.Settings;
+using BackUp.App.Library.Domain;
+using BackUp.App.Library.Domain.Error;
+using BackUp.App.Library.Domain.Licence;
+using BackUp.App.Library.Types;
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using File = System.IO.File;
+using Types = BackUp.App.Library.Types;
+
+namespace BackUp.BackUp
+{
+    class Program
+    {
+        [DllImport("kernel32.dll")]
+        static extern IntPtr GetConsoleWindow();
+
+        [DllImport("user32.dll")]
+        static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+
+        #region Variables
+        private const int SW_HIDE = 0;
+        private const int SW_SHOW = 5;
+
+        public static string HardwareKey;
+        public static App.Library.Domain.Licence.Licence lisans;
+
+        #endregion
+
+
+        static void Main(string[] args)
+        {
+
+            App.Library.Data.Licence Licence = new App.Library.Data.Licence();
+            string errorMessage = "";
+            lisans = Licence.Control(ref errorMessage);
+
+
+            try
+            {
+
+                HardwareKey = Library.DecriptAES(lisans.hardwareKey, "AES_KEY_PLACEHOLDER").ToLower();
+
+                foreach (var item in HardwareInfo.getDiskSpace().Where(P => P.DriveType == DriveType.Removable))
+                {
+                    if (item.IsReady)
+                    {
+                        if ((item.AvailableFreeSpace / 1048576) < 500)//Bos alan 500 megabayttan azsa 
+                        {
+
+                            SendLog(Types.Logs.Type.YedeklemeBaslatilamiyor, "Yedekleme başlatılamıyor disk alanınız yetersiz", "Yedekleme başlatılamıyor disk alanınız yetersiz", Types.LogType.Type.Yedekleme);
+
+
+
+                        }
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                EventLog.WriteEntry("BackUp.BackUp", ex.Message);
+            }
+            try
+            {
+
+                string exePath = System.IO.Path.GetDirectoryName(
+                   Assembly.GetAssembly(typeof(Program)).CodeBase);
+                var handle = GetConsoleWindow();
+                // Hide
+                ShowWindow(handle, SW_HIDE);
+
+                string date = DateTime.Now.ToString("dd.MM.yyyy.HH.mm");
+
+                string oldLocalPath = "";
+
+                if (lisans.status == Types.DbType.Type.Activate)
+                {
+                    var s = global::BackUp.App.Library.Data.Settings.Settings.Get();
+                    s.backUpStatus = 1;
+                    global::BackUp.App.Library.Data.Settings.Settings.Set(s);
+
+
+
+                    s = global::BackUp.App.Library.Data.Settings.Settings.Get();
+                    oldLocalPath = s.localBackUpPath1;
+
+
+                    s.localBackUpPath1 = s.localBackUpPath1 + "\\" + date + "\\";
+
+                    if (!Directory.Exists(s.localBackUpPath1))
+                    {
+                        Directory.CreateDirectory(s.localBackUpPath1);
+                    }
+
+
+
+
+                    string istisnaDataBaseler = "'master','tempdb','model','msdb'";
+
+                    if (!string.IsNullOrEmpty(s.dataBase))
+                    {
+                        foreach (var item in s.dataBase.Split(','))
+                        {
+                            string db = item.ToString();
+
+
+
+
+
+
+                            istisnaDataBaseler += ",'" + db.Replace("'", "''") + "'";
+                        }
+                    }
+
+
+                    var dataTableCommands = "SELECT name FROM master.dbo.sysdatabases WHERE name not IN(" + istisnaDataBaseler + ")";
+
+                    var tableConnection = new SqlConnection();
+                    tableConnection.ConnectionString = "Data Source=" + s.sqlServerAddress + ";Initial Catalog=master;User Id=" + s.sqlUserName + ";Password=" + s.sqlPassword;
+
+                    var dbTable = new DataTable();
+
+                    using (var connection = new SqlConnection(tableConnection.ConnectionString))
+                    {
+                        using (var tableCommand = new SqlCommand(dataTableCommands, connection))
+                        {
+                            connection.Open();
+                            tableCommand.CommandTimeout = 0;
+                            using (var reader = tableCommand.ExecuteReader())
+                            {
+                                dbTable.Load(reader);
+                            }
+
+                            connection.Close();
+                        }
+                    }
+
+
+                    string gender = "";
+
+                    foreach (DataRow row in dbTable.Rows)
+                    {
+                        gender = gender + row[0].ToString() + ",";
+                    }
+                    SendLog(Types.Logs.Type.YedeklemeBasliyor, "Yedekleme başlatılıyor (" + gender + ")", "Yedekleme başlatılıyor.(" + gender + ")", Types.LogType.Type.Bilgi);
+                    var execCommands = "DECLARE @name VARCHAR(50) ";
+                    execCommands = execCommands + "DECLARE @path VARCHAR(256) ";
+                    execCommands = execCommands + "DECLARE @fileName VARCHAR(256) ";
+                    execCommands = execCommands + "DECLARE db_cursor CURSOR FOR ";
+                    execCommands = execCommands + "SELECT name ";
+                    execCommands = execCommands + "FROM master.dbo.sysdatabases ";
+                    execCommands = execCommands + "WHERE name not IN(" + istisnaDataBaseler + ") ";
+                    execCommands = execCommands + "OPEN db_cursor ";
+                    execCommands = execCommands + "FETCH NEXT FROM db_cursor INTO @name ";
+                    execCommands = execCommands + "WHILE @@FETCH_STATUS = 0 ";
+                    execCommands = execCommands + "BEGIN ";
+                    execCommands = execCommands + "SET @fileName = '" + s.localBackUpPath1.Replace("'", "''") + "' + @name+'.BAK' ";
+                    execCommands = execCommands + "BACKUP DATABASE @name TO DISK = @fileName ";
+                    execCommands = execCommands + "FETCH NEXT FROM db_cursor INTO @name ";
+                    execCommands = execCommands + "END ";
+                    execCommands = execCommands + "CLOSE db_cursor ";
+                    execCommands = execCommands + "DEALLOCATE db_cursor ";
+
+                    var commandConnection = new SqlConnection();
+                    commandConnection.ConnectionString = "Data Source=" + s.sqlServerAddress + ";Initial Catalog=master;User Id=" + s.sqlUserName + ";Password=" + s.sqlPassword;
+
+                    SqlCommand command = new SqlCommand(execCommands, commandConnection);
+                    command.CommandType = CommandType.Text;
+
+                    command.CommandTimeout = 0;
+
+                    try
+                    {
+                        command.Connection.Open();
+
+                        var k = command.ExecuteNonQuery();
+
+
+                        ApiRequest rq2 = new ApiRequest();
+                        var x = new
+                        {
+                            licenceKey = lisans.licenceKey.ToString(),
+                            filesize = GetDirectorySize(s.localBackUpPath1).ToString()
+                        };
+                        rq2.Rest<ApiResult>(x, Secure_Url + "licence/LastBackUpFileSize", System.Net.Http.HttpMethod.Post);
+
+
+                        s.backUpStatus = 2;
+                        s.backUpFile = date + ".zip";
+                        s.localBackUpPath1 = s.localBackUpPath1.Replace("\\" + date + "\\", "");
+
+                        global::BackUp.App.Library.Data.Settings.Settings.Set(s);
+
+                        s.localBackUpPath1 = s.localBackUpPath1 + "\\" + date + "\\";
+
+                        SendLog(Types.Logs.Type.YedeklemeSqlSuncuDaTamamlandi, "Yedekleme sql sunucu tarafında tamamlandı.", "Yedekleme sql sunucu tarafında tamamlandı.", Types.LogType.Type.Bilgi);
+
+                        SendLog(Types.Logs.Type.SikistirmaYapiliyor, "Alınan yedekler sıkıştırılıyor.", "Alınan yedekler sıkıştırılıyor.", Types.LogType.Type.Bilgi);
+
+                        ZipFile.CreateFromDirectory(s.localBackUpPath1, s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", CompressionLevel.Optimal, false);
+
+                        SendLog(Types.Logs.Type.SikistirmaTamamlandi, "Alınan backuplar sıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Bilgi);
+
+                        try
+                        {
+                            if (s.localBackUpPath2 != null && s.localBackUpPath2 != "" && Directory.Exists(s.localBackUpPath2))
+                            {
+                                File.Copy(s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", s.localBackUpPath2 + @"\" + date + ".zip");
+                            }
+
+                            if (s.localBackUpPath3 != null && s.localBackUpPath3 != "" && Directory.Exists(s.localBackUpPath3))
+                            {
+                                File.Copy(s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", s.localBackUpPath3 + @"\" + date + ".zip");
+                            }
+                        }
+                        catch (Exception cx)
+                        {
+                            EventLog.WriteEntry("BackUp.BackUp", cx.Message);
+                            SendLog(Types.Logs.Type.DigerYoneleriKopyalanmadi, "Diğer dopalama birimlerine dosyalar kopyalanamıyor", "Diğer dopalama birimlerine dosyalar kopyalanamıyor.", Types.LogType.Type.Bilgi);
+                        }
+
+                        try
+                        {
+
+
+
+
+                            Process.Start(exePath + @"\BackUp.Online.exe", date + ".zip" + " " + s.localBackUpPath1.Replace(date + "\\", ""));
+                        }
+                        catch (Exception cx)
+                        {
+                            EventLog.WriteEntry("BackUp.BackUp", cx.Message);
+                            SendLog(Types.Logs.Type.BulutaGonderilemedi, cx.Message, "Buluta gönderme işlemi başlatılamıyor.", Types.LogType.Type.Yedekleme);
+
+                        }
+
+                        try
+                        {
+                            if (Directory.Exists(s.localBackUpPath1.Replace(date + ".zip", "")))
+                            {
+                                DeleteDirectory(s.localBackUpPath1.Replace(date + ".zip", ""));
+                            }
+                        }
+                        catch (Exception cx)
+                        {
+                            SendLog(Types.Logs.Type.GecicidosyalarSilinemiyor, cx.Message, "Klasörler silinemiyor.", Types.LogType.Type.Yedekleme);
+
+
+
+                        }
+
+                        try
+                        {
+                            //Oldest Files on Directory Delete
+
+
+                            DirectoryInfo dinfo = new DirectoryInfo(oldLocalPath);
+
+                            FileInfo[] Files = dinfo.GetFiles().Where(P => P.Extension == ".zip").OrderBy(p => p.CreationTime).ToArray();
+
+                            var fileCounter = 0;
+
+
+                            if (Files.Count() > s.sqlLocalBackUpDays)
+                            {
+                                foreach (FileInfo file in Files)
+                                {
+                                    if (fileCounter < Files.Count() - s.sqlLocalBackUpDays)
+                                    {
+                                        file.Delete();
+                                    }
+
+                                    fileCounter++;
+                                }
+                            }
+                        }
+                        catch (Exception cx)
+                        {
+                            EventLog.WriteEntry("BackUp.BackUp", cx.Message);
+                            SendLog(Types.Logs.Type.EskiyedekSilinemiyor, cx.Message, s.sqlLocalBackUpDays + " Günden eski olan backup dosyalarınız silinemiyor", Types.LogType.Type.Yedekleme);
+
+
+
+                        }
+                        finally
+                        {
+                            Environment.Exit(0);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        EventLog.WriteEntry("BackUp.BackUp", ex.Message);
+                        SendLog(Types.Logs.Type.YedeklemeyapilamiyorSilinemiyor, ex.Message, "Bir hata oluştu yedekleme yapılamıyor.", Types.LogType.Type.Yedekleme);
+
+
+                    }
+                    finally
+                    {
+                        // close connection
+                        command.Connection.Close();
+                        Environment.Exit(0);
+                    }
+
+                }
+                else
+                {
+                    Console.WriteLine("Lisansınız doğrulanamadı");
+
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                EventLog.WriteEntry("BackUp.BackUp", ex.Message);
+                SendLog(Types.Logs.Type.YedeklemeyapilamiyorSilinemiyor, ex.Message, "Bir hata oluştu yedekleme yapılamıyor.", Types.LogType.Type.Yedekleme);
+
+
+            }
+            finally
+            {
+                Environment.Exit(0);
+            }
+
+            Console.ReadLine();
+        }
+        private static long GetDirectorySize(string p)
+        {
+            string[] a = Directory.GetFiles(p, "*.*");
+
+            long b = 0;
+            foreach (string name in a)
+            {
+                FileInfo info = new FileInfo(name);
+                b += info.Length;
+            }
+
+            return b;
+        }
+
+        private byte[] bytes = new byte[8192];
+        public static string Secure_Url = "https://api.backup-service.example/api/";
+        public static void SendLog(Types.Logs.Type Code, string Content, string ClientComment, LogType.Type Type)
+        {
+            ApiPostData postData = new ApiPostData();
+            new Log();
+
+            postData.content = Content;
+            postData.contentType = Type;
+            postData.hardwareKey = HardwareKey;
+            postData.licenceKey = lisans.licenceKey;
+            postData.clientContent = ClientComment;
+            postData.Url = "log/insert";
+            postData.code = Code;
+
+
+
+            ApiRequest rq = new ApiRequest();
+            rq.Rest<ApiResult>(postData, Secure_Url+"log/insert", System.Net.Http.HttpMethod.Post);
+
+        }
+        public static void DeleteDirectory(string target_dir)
+        {
+            string[] files = Directory.GetFiles(target_dir);
+            string[] dirs = Directory.GetDirectories(target_dir);
+
+            foreach (string file in files)
+            {
+                File.SetAttributes(file, FileAttributes.Normal);
+                File.Delete(file);
+            }
+
+            foreach (string dir in dirs)
+            {
+                DeleteDirectory(dir);
+            }
+
+            Directory.Delete(target_dir, false);
+        }
+    }
+}

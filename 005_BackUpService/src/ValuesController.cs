@@ -1,0 +1,40 @@
+namespace BackUp.Service
+{
+    using BackUp.App.Library;
+    using BackUp.App.Library.Domain;
+    using BackUp.App.Library.Types;
+
+    using System.Net;
+    using System.Net.Http;
+    using System.Web.Http;
+
+    public class ValuesController : ApiController
+    {
+        [HttpPost]
+        public ApiResult GetString(ApiPostData postdata )
+        {
+           
+            ApiResult result = new ApiResult();
+            LongRunningOperationAsync(postdata);
+            result.status = HttpStatusCode.OK;
+            return result;
+        }
+
+       
+
+
+        public void LongRunningOperationAsync(ApiPostData data)
+        {
+            try
+            {             
+                var sonuc = new ApiRequest().Rest<ApiResult>(data ,Program.Secure_Url + data.Url, HttpMethod.Post);
+
+            }
+            catch
+            {
+                
+            }
+        }
+
+    }
+}
