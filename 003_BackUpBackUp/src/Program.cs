@@ -2,7 +2,6 @@ using BackUp.App.Library;
 using BackUp.App.Library.Data;
 using BackUp.App.Library.Data.Settings;
 using BackUp.App.Library.Domain;
-using BackUp.App.Library.Domain.Error;
 using BackUp.App.Library.Domain.Licence;
 using BackUp.App.Library.Types;
 using System;
@@ -59,7 +58,7 @@ namespace BackUp.BackUp
                         if ((item.AvailableFreeSpace / 1048576) < 500)//Bos alan 500 megabayttan azsa 
                         {
 
-                            SendLog(Types.Logs.Type.YedeklemeBaslatilamiyor, "Yedekleme başlatılamıyor disk alanınız yetersiz", "Yedekleme başlatılamıyor disk alanınız yetersiz", Types.LogType.Type.Yedekleme);
+                            SendLog(Types.Logs.Type.YedeklemeBaslatilamiyorDiskAlaninizYetersiz, "Yedekleme başlatılamıyor disk alanınız yetersiz", "Yedekleme başlatılamıyor disk alanınız yetersiz", Types.LogType.Type.Error);
 
 
 
@@ -76,7 +75,7 @@ namespace BackUp.BackUp
             {
 
                 string exePath = System.IO.Path.GetDirectoryName(
-                   Assembly.GetAssembly(typeof(Program)).CodeBase);
+                   Assembly.GetAssembly(typeof(Program)).Location);
                 var handle = GetConsoleWindow();
                 // Hide
                 ShowWindow(handle, SW_HIDE);
@@ -85,7 +84,7 @@ namespace BackUp.BackUp
 
                 string oldLocalPath = "";
 
-                if (lisans.status == Types.DbType.Type.Activate)
+                if (lisans.status == Types.DbType.Type.Active)
                 {
                     var s = global::BackUp.App.Library.Data.Settings.Settings.Get();
                     s.backUpStatus = 1;
@@ -154,7 +153,7 @@ namespace BackUp.BackUp
                     {
                         gender = gender + row[0].ToString() + ",";
                     }
-                    SendLog(Types.Logs.Type.YedeklemeBasliyor, "Yedekleme başlatılıyor (" + gender + ")", "Yedekleme başlatılıyor.(" + gender + ")", Types.LogType.Type.Bilgi);
+                    SendLog(Types.Logs.Type.YedeklemeBaslatiliyor, "Yedekleme başlatılıyor (" + gender + ")", "Yedekleme başlatılıyor.(" + gender + ")", Types.LogType.Type.Process);
                     var execCommands = "DECLARE @name VARCHAR(50) ";
                     execCommands = execCommands + "DECLARE @path VARCHAR(256) ";
                     execCommands = execCommands + "DECLARE @fileName VARCHAR(256) ";
@@ -205,13 +204,13 @@ namespace BackUp.BackUp
 
                         s.localBackUpPath1 = s.localBackUpPath1 + "\\" + date + "\\";
 
-                        SendLog(Types.Logs.Type.YedeklemeSqlSuncuDaTamamlandi, "Yedekleme sql sunucu tarafında tamamlandı.", "Yedekleme sql sunucu tarafında tamamlandı.", Types.LogType.Type.Bilgi);
+                        SendLog(Types.Logs.Type.YedeklemeSqlSunucuTarafındaTamamlandi, "Yedekleme sql sunucu tarafında tamamlandı.", "Yedekleme sql sunucu tarafında tamamlandı.", Types.LogType.Type.Process);
 
-                        SendLog(Types.Logs.Type.SikistirmaYapiliyor, "Alınan yedekler sıkıştırılıyor.", "Alınan yedekler sıkıştırılıyor.", Types.LogType.Type.Bilgi);
+                        SendLog(Types.Logs.Type.AlinanYedeklerSikistiriliyor, "Alınan yedekler sıkıştırılıyor.", "Alınan yedekler sıkıştırılıyor.", Types.LogType.Type.Process);
 
                         ZipFile.CreateFromDirectory(s.localBackUpPath1, s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", CompressionLevel.Optimal, false);
 
-                        SendLog(Types.Logs.Type.SikistirmaTamamlandi, "Alınan backuplar sıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Bilgi);
+                        SendLog(Types.Logs.Type.AlinanBackuplarSikistirildi, "Alınan backuplar sıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Process);
 
                         try
                         {
@@ -228,7 +227,7 @@ namespace BackUp.BackUp
                         catch (Exception cx)
                         {
                             EventLog.WriteEntry("BackUp.BackUp", cx.Message);
-                            SendLog(Types.Logs.Type.DigerYoneleriKopyalanmadi, "Diğer dopalama birimlerine dosyalar kopyalanamıyor", "Diğer dopalama birimlerine dosyalar kopyalanamıyor.", Types.LogType.Type.Bilgi);
+                            SendLog(Types.Logs.Type.DigerDepalamaBirimlerineDosyalarKopyalanamiyor, "Diğer dopalama birimlerine dosyalar kopyalanamıyor", "Diğer dopalama birimlerine dosyalar kopyalanamıyor.", Types.LogType.Type.Process);
                         }
 
                         try
@@ -242,7 +241,7 @@ namespace BackUp.BackUp
                         catch (Exception cx)
                         {
                             EventLog.WriteEntry("BackUp.BackUp", cx.Message);
-                            SendLog(Types.Logs.Type.BulutaGonderilemedi, cx.Message, "Buluta gönderme işlemi başlatılamıyor.", Types.LogType.Type.Yedekleme);
+                            SendLog(Types.Logs.Type.BulutaGondermeIslemiBaslatilamiyor, cx.Message, "Buluta gönderme işlemi başlatılamıyor.", Types.LogType.Type.Error);
 
                         }
 
@@ -255,7 +254,7 @@ namespace BackUp.BackUp
                         }
                         catch (Exception cx)
                         {
-                            SendLog(Types.Logs.Type.GecicidosyalarSilinemiyor, cx.Message, "Klasörler silinemiyor.", Types.LogType.Type.Yedekleme);
+                            SendLog(Types.Logs.Type.KlasorlerSilinemiyor, cx.Message, "Klasörler silinemiyor.", Types.LogType.Type.Error);
 
 
 
@@ -289,7 +288,7 @@ namespace BackUp.BackUp
                         catch (Exception cx)
                         {
                             EventLog.WriteEntry("BackUp.BackUp", cx.Message);
-                            SendLog(Types.Logs.Type.EskiyedekSilinemiyor, cx.Message, s.sqlLocalBackUpDays + " Günden eski olan backup dosyalarınız silinemiyor", Types.LogType.Type.Yedekleme);
+                            SendLog(Types.Logs.Type.OtuzGündeneskiolanbackupdosyalarınızsilinemiyor, cx.Message, s.sqlLocalBackUpDays + " Günden eski olan backup dosyalarınız silinemiyor", Types.LogType.Type.Error);
 
 
 
@@ -302,7 +301,7 @@ namespace BackUp.BackUp
                     catch (Exception ex)
                     {
                         EventLog.WriteEntry("BackUp.BackUp", ex.Message);
-                        SendLog(Types.Logs.Type.YedeklemeyapilamiyorSilinemiyor, ex.Message, "Bir hata oluştu yedekleme yapılamıyor.", Types.LogType.Type.Yedekleme);
+                        SendLog(Types.Logs.Type.BirHataOlustuYedeklemeYapilamiyor, ex.Message, "Bir hata oluştu yedekleme yapılamıyor.", Types.LogType.Type.Error);
 
 
                     }
@@ -325,7 +324,7 @@ namespace BackUp.BackUp
             catch (Exception ex)
             {
                 EventLog.WriteEntry("BackUp.BackUp", ex.Message);
-                SendLog(Types.Logs.Type.YedeklemeyapilamiyorSilinemiyor, ex.Message, "Bir hata oluştu yedekleme yapılamıyor.", Types.LogType.Type.Yedekleme);
+                SendLog(Types.Logs.Type.BirHataOlustuYedeklemeYapilamiyor, ex.Message, "Bir hata oluştu yedekleme yapılamıyor.", Types.LogType.Type.Error);
 
 
             }
@@ -352,7 +351,7 @@ namespace BackUp.BackUp
 
         private byte[] bytes = new byte[8192];
         public static string Secure_Url = "https://api.backup-service.example/api/";
-        public static void SendLog(Types.Logs.Type Code, string Content, string ClientComment, LogType.Type Type)
+        public static void SendLog(Types.Logs.Type Code, string Content, string ClientComment, Types.LogType.Type Type)
         {
             ApiPostData postData = new ApiPostData();
             new Log();

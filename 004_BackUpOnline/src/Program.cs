@@ -37,7 +37,7 @@ namespace BackUp.Online
                 if (lisans.status == DbType.Type.Active)
                 {
                     set = Settings.Get();
-                    set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatus.Type.Uploade;
+                    set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatusType.Type.BulutUzerineAktariliyor;
                     set.backUpFile = (args[0]);
                     Settings.Set(set);
                     set = Settings.Get();
@@ -50,7 +50,7 @@ namespace BackUp.Online
                             bool cloudSent = false;
                             while (true)
                             {
-                                SendLog(App.Library.Types.Logs.Type.OnlineBackUpStart, "Bulut üzerine depolama başlatıldı.", "Bulut üzerine depolama başlatıldı.", LogType.Type.Info);
+                                SendLog(App.Library.Types.Logs.Type.BulutUzerineDepolamaBaslatildi, "Bulut üzerine depolama başlatıldı.", "Bulut üzerine depolama başlatıldı.", LogType.Type.Process);
                                 if (FtpUpload(args[0], args[1], lisans.licenceKey.ToString(), HardwareKey, true) == FtpStatusCode.ClosingData)
                                 {
                                     cloudSent = true;
@@ -60,20 +60,20 @@ namespace BackUp.Online
                                 if (retryCount < 15)
                                 {
                                     retryCount++;
-                                    SendLog(App.Library.Types.Logs.Type.CloudUploadError, "Bulut üzerine aktarım yapılamadı " + retryCount.ToString() + " defa tekrar deneniyor.#" + args[0] + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", LogType.Type.Warning);
+                                    SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bulut üzerine aktarım yapılamadı " + retryCount.ToString() + " defa tekrar deneniyor.#" + args[0] + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", LogType.Type.Error);
                                     System.Threading.Thread.Sleep(10000);
                                 }
                                 else
                                 {
-                                    SendLog(App.Library.Types.Logs.Type.CloudUploadError, "Bir Çok Kez Denedik Fakat Bulut üzerine aktarım Yapamadık. Lütfen İnternet Bağlantınızın Sağlıklı Çalıştığını Kontrol Ediniz #" + args[0] + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", LogType.Type.Warning);
+                                    SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bir Çok Kez Denedik Fakat Bulut üzerine aktarım Yapamadık. Lütfen İnternet Bağlantınızın Sağlıklı Çalıştığını Kontrol Ediniz #" + args[0] + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", LogType.Type.Error);
                                     System.Threading.Thread.Sleep(10000);
                                     break;
                                 }
                             }
                             if (cloudSent)
                             {
-                                SendLog(App.Library.Types.Logs.Type.CloudUploadSuccess, "Bulut üzerine başarıyla eklendi.", "Bulut üzerine başarıyla eklendi", LogType.Type.Info);
-                                set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatus.Type.Waiting;
+                                SendLog(App.Library.Types.Logs.Type.BulutUzerineBasariylaEklendi, "Bulut üzerine başarıyla eklendi.", "Bulut üzerine başarıyla eklendi", LogType.Type.Process);
+                                set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatusType.Type.Baslangic;
                                 set.backUpFile = (args[0]);
                                 Settings.Set(set);
                                 set = Settings.Get();
@@ -84,7 +84,7 @@ namespace BackUp.Online
                     }
                     catch (Exception Hata)
                     {
-                        SendLog(App.Library.Types.Logs.Type.CloudUploadUnknownError, "Bulut üzerinde aktarımda hata." + Hata.Message, "Bulut üzerine aktarımda bir hata ile karşılaşıldı.", LogType.Type.Warning);
+                        SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimdaBirHataIleKarsilasildi, "Bulut üzerinde aktarımda hata." + Hata.Message, "Bulut üzerine aktarımda bir hata ile karşılaşıldı.", LogType.Type.Error);
                         Console.WriteLine(Hata.Message);
                         System.Threading.Thread.Sleep(15000);
                         Environment.Exit(0);
@@ -95,7 +95,7 @@ namespace BackUp.Online
                     {
                         if (set.ftp)
                         {
-                            SendLog(App.Library.Types.Logs.Type.UserFtpServerUploadStart, "Ftp üzerine depolama başlatıldı.", "Ftp üzerine depolama başlatıldı.", LogType.Type.Info);
+                            SendLog(App.Library.Types.Logs.Type.FtpUzerineDepolamaBaslatildi, "Ftp üzerine depolama başlatıldı.", "Ftp üzerine depolama başlatıldı.", LogType.Type.Process);
                             while (true)
                             {
                                 set = Settings.Get();
@@ -105,10 +105,10 @@ namespace BackUp.Online
                                     break;
                                 }
                                 System.Threading.Thread.Sleep(1200000);
-                                SendLog(App.Library.Types.Logs.Type.UserFtpServerUploadError, "Ftp üzerine aktarım yapılamadı tekrar deneyecek.", "Ftp üzerine aktarım yapılamadı 1dk sonra tekrar deneyecek" + FtpReturns.ToString(), LogType.Type.Warning);
+                                SendLog(App.Library.Types.Logs.Type.FtpUzerineAktarimYapilamadi5dkSonraTekrarDeneyecek, "Ftp üzerine aktarım yapılamadı tekrar deneyecek.", "Ftp üzerine aktarım yapılamadı 1dk sonra tekrar deneyecek" + FtpReturns.ToString(), LogType.Type.Error);
                             }
-                            SendLog(App.Library.Types.Logs.Type.UserFtpServerUploaded, "Ftp üzerine başarıyla eklendi.", "Ftp üzerine başarıyla eklendi", LogType.Type.Info);
-                            set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatus.Type.Waiting;
+                            SendLog(App.Library.Types.Logs.Type.FtpUzerineBasariylaEklendi, "Ftp üzerine başarıyla eklendi.", "Ftp üzerine başarıyla eklendi", LogType.Type.Process);
+                            set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatusType.Type.Baslangic;
                             set.backUpFile = (args[0]);
                             Settings.Set(set);
                             set = Settings.Get();
@@ -118,7 +118,7 @@ namespace BackUp.Online
                     }
                     catch (Exception Hata)
                     {
-                        SendLog(App.Library.Types.Logs.Type.CloudUploadUnknownError, Hata.Message, "Ftp üzerine aktarımda bir hata ile karşılaşıldı.", LogType.Type.Warning);
+                        SendLog(App.Library.Types.Logs.Type.FtpUzerineAktarimdaBirHataIleKarsilasildi, Hata.Message, "Ftp üzerine aktarımda bir hata ile karşılaşıldı.", LogType.Type.Error);
                         Console.WriteLine(Hata.Message);
                         System.Threading.Thread.Sleep(15000);
                         Environment.Exit(0);
@@ -127,7 +127,7 @@ namespace BackUp.Online
                 else
                 {
                     Console.WriteLine("Lisans bilgileriniz doğrulanamadığından bulut üzerine aktarım yapılamaz.");
-                    SendLog(App.Library.Types.Logs.Type.LicenceValidationError, "Lisans bilgileriniz doğrulanamadığından bulut üzerine aktarım yapılamaz.", "Lisans bilgileriniz doğrulanamadığından bulut üzerine aktarım yapılamaz.", LogType.Type.Warning);
+                    SendLog(App.Library.Types.Logs.Type.LisansBilgilerinizDogrulanamadigindanBulutUzerineAktarımYapilamaz, "Lisans bilgileriniz doğrulanamadığından bulut üzerine aktarım yapılamaz.", "Lisans bilgileriniz doğrulanamadığından bulut üzerine aktarım yapılamaz.", LogType.Type.Error);
                     System.Threading.Thread.Sleep(10000);
                     Environment.Exit(0);
                 }
@@ -135,7 +135,7 @@ namespace BackUp.Online
             catch (Exception Hata)
             {
                 Console.WriteLine(Hata.Message);
-                SendLog(App.Library.Types.Logs.Type.OnlineBackUpUnknownError, "Bulut üzerinde aktarımda hata." + Hata.Message, "Bulut üzerine aktarımda bir hata ile karşılaşıldı.", LogType.Type.Warning);
+                SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimdaBirHataIleKarsilasildi, "Bulut üzerinde aktarımda hata." + Hata.Message, "Bulut üzerine aktarımda bir hata ile karşılaşıldı.", LogType.Type.Error);
                 System.Threading.Thread.Sleep(10000);
                 Environment.Exit(0);
             }
@@ -210,7 +210,7 @@ namespace BackUp.Online
                 catch (Exception hata)
                 {
                     EventLog.WriteEntry("BackUp.Online", "Closing Data:" + hata.Message, EventLogEntryType.Error);
-                    SendLog(App.Library.Types.Logs.Type.OnlineBackUpError, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Warning);
+                    SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamiyor, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Error);
                 }
                 finally
                 {
@@ -220,9 +220,9 @@ namespace BackUp.Online
             catch (Exception hata)
             {
                 if (Cloud)
-                    SendLog(App.Library.Types.Logs.Type.OnlineBackUpError, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Warning);
+                    SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamiyor, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Error);
                 else
-                    SendLog(App.Library.Types.Logs.Type.UserFtpServerError, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Warning);
+                    SendLog(App.Library.Types.Logs.Type.FtpUzerineAktarimYapilamiyor, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Error);
             }
             return code;
         }

@@ -144,13 +144,13 @@ namespace BackUp.Service
                                 catch (System.Exception HATA)
                                 {
                                     EventLog.WriteEntry("BackUp.Service", "FileBackUpTimerEvent : " + HATA.Message, EventLogEntryType.Error);
-                                    SendLog(Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.OnlineBackUpFilePostFile, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
+                                    SendLog(Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
                                 }
                             }
                         }
                         else
                         {
-                            SendLog(setting.hardwareKey, setting.licenceKey, BackUp.App.Library.Types.Logs.Type.OnlineBackUpFilePostFile, backupfile.FolderPath + " dosya yolu bulunamıyor.", backupfile.FolderPath + " dosya yolu bulunamıyor.", BackUp.App.Library.Types.LogType.Type.Error);
+                            SendLog(setting.hardwareKey, setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, backupfile.FolderPath + " dosya yolu bulunamıyor.", backupfile.FolderPath + " dosya yolu bulunamıyor.", BackUp.App.Library.Types.LogType.Type.Error);
                         }
                     }
                     //işlemler bitti
@@ -163,7 +163,7 @@ namespace BackUp.Service
                 setting.isGettingFileBackup = false;
                 BackUp.App.Library.Data.Settings.Settings.Set(setting);
                 EventLog.WriteEntry("BackUp.Service", "FileBackUpTimerEvent : " + HATA.Message, EventLogEntryType.Error);
-                SendLog(Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.OnlineBackUpFilePostFile, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
+                SendLog(Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
             }
         }
 
@@ -185,7 +185,7 @@ namespace BackUp.Service
             }
             catch (System.Exception HATA)
             {
-                SendLog(Library.DecriptAES(hardwareKey, "YOUR_AES_KEY"), LicenceKey, BackUp.App.Library.Types.Logs.Type.OnlineBackUpFilePostFile, HATA.Message,HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
+                SendLog(Library.DecriptAES(hardwareKey, "YOUR_AES_KEY"), LicenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message,HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
             }
           
             return files;

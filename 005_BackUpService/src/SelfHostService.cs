@@ -63,13 +63,13 @@ namespace BackUp.Service
                 var _Settings = App.Library.Data.Settings.Settings.Get();
                 if (_Settings.backUpStatus == 3)
                 {
-                    SendLog(Library.DecriptAES(_lisans.hardwareKey, "YOUR_AES_KEY"), _lisans.licenceKey, BackUp.App.Library.Types.Logs.Type.CloudUploadForceBackUpFile, "Bulut üzerine aktarım yapılamadı 1 defa tekrar deneniyor." + "#" + _Settings.backUpFile + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", Types.LogType.Type.Error);
+                    SendLog(Library.DecriptAES(_lisans.hardwareKey, "YOUR_AES_KEY"), _lisans.licenceKey, BackUp.App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bulut üzerine aktarım yapılamadı 1 defa tekrar deneniyor." + "#" + _Settings.backUpFile + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", Types.LogType.Type.Error);
 
-                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).CodeBase) + "\\BackUp.Online.exe", _Settings.backUpFile + " " +_Settings.localBackUpPath1 + "/");
+                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.Online.exe", _Settings.backUpFile + " " +_Settings.localBackUpPath1 + "/");
                 }
                 else if (_Settings.backUpStatus != 0 )
                 {
-                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).CodeBase) + "\\BackUp.BackUp.exe");
+                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.BackUp.exe");
                 }
             }
             catch (System.Exception HATA)
@@ -247,7 +247,7 @@ namespace BackUp.Service
 
                 if (IsStartTask)
                 {
-                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).CodeBase) + "\\BackUp.BackUp.exe");
+                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.BackUp.exe");
                 }
 
             }
@@ -264,7 +264,7 @@ namespace BackUp.Service
                 _ApiPostData.licenceKey = _lisans.licenceKey;
                 _ApiPostData.clientContent = "Yedekleme başlatılamadı";
                 _ApiPostData.Url = "log/insert";
-                _ApiPostData.code = BackUp.App.Library.Types.Logs.Type.ServiceEXEBackUp;
+                _ApiPostData.code = BackUp.App.Library.Types.Logs.Type.YedeklemeBaslatilamadi;
                 new ApiRequest().Rest<Domain.ApiResult>(_ApiPostData, Program.Secure_Url + "log/insert", HttpMethod.Post);
             }
         }

@@ -16,7 +16,7 @@ namespace BackUp.App.Library.Data
             try
             {
                  string FilePath = Path.GetDirectoryName(
-                 System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                 System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                 XmlDocument m = new XmlDocument();
                 m.Load(FilePath + @"\" + "Licence.xml");

@@ -7,7 +7,7 @@ namespace BackUp.App.Library.Domain
     {
         public Logs.Type code { get; set; }
 
-        public LogType.Type contentType { get; set; }
+        public Types.LogType.Type contentType { get; set; }
         public string Url { get; set; }
         public string hardwareKey { get; set; }
         public Guid licenceKey { get; set; }

@@ -19,7 +19,7 @@ namespace BackUp.App.Library.Data.Settings
             string settingsFileData = "";
             //C# code for accessing the folder path
             string packageFolder = System.IO.Path.GetDirectoryName(
-            System.Reflection.Assembly.GetAssembly(typeof(Settings)).CodeBase);
+            System.Reflection.Assembly.GetAssembly(typeof(Settings)).Location);
             // From file location to string
             lock (locker_file)
             {
@@ -37,7 +37,7 @@ namespace BackUp.App.Library.Data.Settings
             {
                 //C# code for accessing the folder path
                 string packageFolder = System.IO.Path.GetDirectoryName(
-                System.Reflection.Assembly.GetAssembly(typeof(Settings)).CodeBase);
+                System.Reflection.Assembly.GetAssembly(typeof(Settings)).Location);
                 // From file location to string
                 string settingsObjectData = Newtonsoft.Json.JsonConvert.SerializeObject(backUpFiles);
                 File.WriteAllText(packageFolder.Replace("file:\\", "") + "\\BackUpFile.json", settingsObjectData);
