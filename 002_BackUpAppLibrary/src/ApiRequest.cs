@@ -69,7 +69,7 @@ namespace BackUp.App.Library
                 {
                     using (var formData = new MultipartFormDataContent())
                     {
-                        client.BaseAddress = new Uri("https://api.filevault.example");
+                        client.BaseAddress = new Uri(System.Configuration.ConfigurationManager.AppSettings["FileVault_Url"] ?? "https://api.filevault.example");
 
 
 

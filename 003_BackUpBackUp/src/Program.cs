@@ -350,7 +350,7 @@ namespace BackUp.BackUp
         }
 
         private byte[] bytes = new byte[8192];
-        public static string Secure_Url = "https://api.backup-service.example/api/";
+        public static string Secure_Url = System.Configuration.ConfigurationManager.AppSettings["Secure_Url"] ?? "https://api.backup-service.example/api/";
         public static void SendLog(Types.Logs.Type Code, string Content, string ClientComment, Types.LogType.Type Type)
         {
             ApiPostData postData = new ApiPostData();

@@ -11,7 +11,7 @@ namespace BackUp.Online
 {
     class Program
     {
-        public static string Secure_Url = "http://api.backupservice.example/api/";
+        public static string Secure_Url = System.Configuration.ConfigurationManager.AppSettings["Secure_Url"] ?? "http://api.backupservice.example/api/";
 
         const int SW_HIDE = 0;
         const int SW_SHOW = 5;

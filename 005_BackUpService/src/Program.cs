@@ -15,7 +15,7 @@ namespace BackUp.Service
         #region Dosya Sistemi
         public static List<FileSystemWatcher> fileSystemWatcher = new List<FileSystemWatcher>();
         #endregion
-        public static string Secure_Url = "https://api.cloudbackup.example/api/";
+        public static string Secure_Url = System.Configuration.ConfigurationManager.AppSettings["Secure_Url"] ?? "https://api.cloudbackup.example/api/";
         /// <summary>
         /// The main entry point for the application.
         /// </summary>

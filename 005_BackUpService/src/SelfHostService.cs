@@ -10,6 +10,8 @@ namespace BackUp.Service
     using System.Timers;
 
     using BackUp.App.Library;
+    using Microsoft.Owin.Hosting;
+    using Owin;
 
     using Domain = BackUp.App.Library.Domain;
     using Types = BackUp.App.Library.Types;
@@ -31,6 +33,12 @@ namespace BackUp.Service
 
         protected override void OnStart(string[] args)
         {
+            this.webApp = WebApp.Start(System.Configuration.ConfigurationManager.AppSettings["SelfHost_Url"], app =>
+            {
+                var config = new System.Web.Http.HttpConfiguration();
+                System.Web.Http.HttpRouteCollectionExtensions.MapHttpRoute(config.Routes, "Values", "api/values", new { controller = "Values", action = "GetString" });
+                app.UseWebApi(config);
+            });
             SelfHostService.lisans = new Domain.Licence.Licence();
             var msg = "";
             SelfHostService.lisans = new BackUp.App.Library.Data.Licence().Control(ref msg);
@@ -42,11 +50,14 @@ namespace BackUp.Service
 
         protected override void OnStop()
         {
+            if (this.webApp != null)
+                this.webApp.Dispose();
         }
         #endregion
 
         #region Fields
         private IContainer components = null;
+        private IDisposable webApp;
 
         public static Domain.Licence.Licence lisans;
         #endregion

@@ -104,7 +104,7 @@ namespace BackUp.App.Library.Data
 
             BackUp.App.Library.Domain.Settings _Setting = BackUp.App.Library.Data.Settings.Settings.Get();
 
-            return Library.Send(Newtonsoft.Json.JsonConvert.SerializeObject(pVersion), "https://api.vendor.example/api/productversion/get", "POST", "application/json").result.ToString();
+            return Library.Send(Newtonsoft.Json.JsonConvert.SerializeObject(pVersion), Settings.Settings.Secure_Url + "productversion/get", "POST", "application/json").result.ToString();
         }
     }
 
@@ -124,7 +124,7 @@ namespace BackUp.App.Library.Data
             credential.hardwareKey = HardwareKey;
             credential.licenceKey = LicenceKey;
 
-            Library.Send(Newtonsoft.Json.JsonConvert.SerializeObject(credential), Secure_Url == null ? "" : Secure_Url, "POST", "text/xml");
+            Api = Library.Send(Newtonsoft.Json.JsonConvert.SerializeObject(credential), Secure_Url == null ? "" : Secure_Url, "POST", "text/xml");
 
 
             return notification;

@@ -119,7 +119,7 @@ namespace BackUp.App.Library.Data.Settings
     {
         private static object locker = new object();
         
-        public static string Secure_Url = "https://api.vendor.example/api/";
+        public static string Secure_Url = System.Configuration.ConfigurationManager.AppSettings["Secure_Url"] ?? "https://api.vendor.example/api/";
 
    
 

@@ -13,7 +13,7 @@ namespace BrariTo.App
         public static string HardwareKey = "";
         public static string LicenceKey = "";
         public static string version = "1.0.19";
-        public static string Secure_Url = "https://api.databackup.example/api/";
+        public static string Secure_Url = System.Configuration.ConfigurationManager.AppSettings["Secure_Url"] ?? "https://api.databackup.example/api/";
         /// <summary>
         /// Uygulamanın ana girdi noktası.
         /// </summary>
