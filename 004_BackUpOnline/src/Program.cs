@@ -29,7 +29,7 @@ namespace BackUp.Online
             ShowWindow(GetConsoleWindow(), SW_HIDE);
             string controlMessage = "";
             lisans = new App.Library.Data.Licence().Control(ref controlMessage);
-            HardwareKey = App.Library.Library.DecriptAES(lisans.hardwareKey, "<AES_KEY_PLACEHOLDER>");
+            HardwareKey = App.Library.Library.DecriptAES(lisans.hardwareKey, "AES_KEY_PLACEHOLDER");
             App.Library.Domain.Settings set;
             int retryCount = 0;
             try

@@ -26,7 +26,7 @@ namespace BackUp.Service
             var response_islicenceactive = new ApiRequest().Rest<ApiResult>(
                 new Credential
                     {
-                        hardwareKey = Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"),
+                        hardwareKey = Library.DecriptAES(setting.hardwareKey, "AES_KEY_PLACEHOLDER"),
                         licenceKey = setting.licenceKey.ToString()
                     },
                 Program.Secure_Url + "licence/isactive", HttpMethod.Post);
@@ -144,7 +144,7 @@ namespace BackUp.Service
                                 catch (System.Exception HATA)
                                 {
                                     EventLog.WriteEntry("BackUp.Service", "FileBackUpTimerEvent : " + HATA.Message, EventLogEntryType.Error);
-                                    SendLog(Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
+                                    SendLog(Library.DecriptAES(setting.hardwareKey, "AES_KEY_PLACEHOLDER"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
                                 }
                             }
                         }
@@ -163,7 +163,7 @@ namespace BackUp.Service
                 setting.isGettingFileBackup = false;
                 BackUp.App.Library.Data.Settings.Settings.Set(setting);
                 EventLog.WriteEntry("BackUp.Service", "FileBackUpTimerEvent : " + HATA.Message, EventLogEntryType.Error);
-                SendLog(Library.DecriptAES(setting.hardwareKey, "YOUR_AES_KEY"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
+                SendLog(Library.DecriptAES(setting.hardwareKey, "AES_KEY_PLACEHOLDER"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message, HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
             }
         }
 
@@ -185,7 +185,7 @@ namespace BackUp.Service
             }
             catch (System.Exception HATA)
             {
-                SendLog(Library.DecriptAES(hardwareKey, "YOUR_AES_KEY"), LicenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message,HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
+                SendLog(Library.DecriptAES(hardwareKey, "AES_KEY_PLACEHOLDER"), LicenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, HATA.Message,HATA.Message, BackUp.App.Library.Types.LogType.Type.Error);
             }
           
             return files;

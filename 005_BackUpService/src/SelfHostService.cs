@@ -74,7 +74,7 @@ namespace BackUp.Service
                 var _Settings = App.Library.Data.Settings.Settings.Get();
                 if (_Settings.backUpStatus == 3)
                 {
-                    SendLog(Library.DecriptAES(_lisans.hardwareKey, "YOUR_AES_KEY"), _lisans.licenceKey, BackUp.App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bulut üzerine aktarım yapılamadı 1 defa tekrar deneniyor." + "#" + _Settings.backUpFile + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", Types.LogType.Type.Error);
+                    SendLog(Library.DecriptAES(_lisans.hardwareKey, "AES_KEY_PLACEHOLDER"), _lisans.licenceKey, BackUp.App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bulut üzerine aktarım yapılamadı 1 defa tekrar deneniyor." + "#" + _Settings.backUpFile + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", Types.LogType.Type.Error);
 
                     Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.Online.exe", _Settings.backUpFile + " " +_Settings.localBackUpPath1 + "/");
                 }
@@ -101,7 +101,7 @@ namespace BackUp.Service
                 var msg = "";
                 lisans = new BackUp.App.Library.Data.Licence().Control(ref msg);
                 _ApiPostData.licenceKey = lisans.licenceKey;
-                _ApiPostData.hardwareKey = Library.DecriptAES(lisans.hardwareKey, "YOUR_AES_KEY");
+                _ApiPostData.hardwareKey = Library.DecriptAES(lisans.hardwareKey, "AES_KEY_PLACEHOLDER");
                 BackUp.App.Library.Data.Settings.Settings.GetSetting(_ApiPostData);
             }
             catch (System.Exception HATA)
@@ -271,7 +271,7 @@ namespace BackUp.Service
                 Domain.Log log = new Domain.Log();
                 _ApiPostData.content = HATA.Message;
                 _ApiPostData.contentType = Types.LogType.Type.Error;
-                _ApiPostData.hardwareKey = Library.DecriptAES(_lisans.hardwareKey, "YOUR_AES_KEY");
+                _ApiPostData.hardwareKey = Library.DecriptAES(_lisans.hardwareKey, "AES_KEY_PLACEHOLDER");
                 _ApiPostData.licenceKey = _lisans.licenceKey;
                 _ApiPostData.clientContent = "Yedekleme başlatılamadı";
                 _ApiPostData.Url = "log/insert";
