@@ -51,3 +51,38 @@ namespace BackUp.Tests
         }
     }
 }
+
+namespace BackUp.Tests
+{
+    public class LicenceStopTests
+    {
+        private static (int ExitCode, string Output) RunProgram(string exe, string arguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(TestRun.Bin, exe) + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = TestRun.Bin
+            };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output);
+            }
+        }
+
+        [Fact]
+        public void ProgramsStopAtTheirLicenceCheckWithoutALicence()
+        {
+            var backUp = RunProgram("BackUp.BackUp.exe", "");
+            Assert.Equal(0, backUp.ExitCode);
+            Assert.Contains("Lisansınız doğrulanamadı", backUp.Output);
+
+            int logged = TestRun.VendorLog().Count(l => l.Contains("\"code\":15"));
+            var online = RunProgram("BackUp.Online.exe", "yedek.zip " + TestRun.NewFolder() + "/");
+            Assert.Contains("Lisans bilgileriniz doğrulanamadığından", online.Output);
+            Assert.Equal(logged + 1, TestRun.VendorLog().Count(l => l.Contains("\"code\":15")));
+        }
+    }
+}
