@@ -8,6 +8,7 @@ namespace BackUp.Service
     using System.Reflection;
     using System.ServiceProcess;
     using System.Timers;
+    using System.Web.Http;
 
     using BackUp.App.Library;
     using Microsoft.Owin.Hosting;
@@ -35,8 +36,8 @@ namespace BackUp.Service
         {
             this.webApp = WebApp.Start(System.Configuration.ConfigurationManager.AppSettings["SelfHost_Url"], app =>
             {
-                var config = new System.Web.Http.HttpConfiguration();
-                System.Web.Http.HttpRouteCollectionExtensions.MapHttpRoute(config.Routes, "Values", "api/values", new { controller = "Values", action = "GetString" });
+                var config = new HttpConfiguration();
+                config.Routes.MapHttpRoute("Values", "api/values", new { controller = "Values", action = "GetString" });
                 app.UseWebApi(config);
             });
             SelfHostService.lisans = new Domain.Licence.Licence();
