@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): SQL Server can't be had here.
 using System.Net.Sockets;
 using System.Text;
 using Microsoft.Data.Sqlite;
