@@ -56,24 +56,25 @@ namespace BackUp.Tests
         [Fact]
         public void WeekdayScheduleStartsBackUpAtItsMinuteOnly()
         {
+            // Another minute first: the one-minute timer that OnStart leaves running can start
+            // BackUp.BackUp from a Settings.json of the current minute, which only the second half writes.
+            var later = DateTime.Now.AddMinutes(2);
+            string day = later.DayOfWeek.ToString().ToLowerInvariant();
+            int before = BackUpStarts();
+            TestRun.WriteSettings("{\"" + day + "Active\":true,\"" + day + "Time\":\"" + later.ToString("HH:mm") + ":00\"}");
+            TestRun.Call(Service, "TimerBackUpElapsedEvent", null, null, null);
+            Thread.Sleep(8000);
+            Assert.Equal(before, BackUpStarts());
+
             if (DateTime.Now.Second > 45)
                 Thread.Sleep((62 - DateTime.Now.Second) * 1000);
             var now = DateTime.Now;
-            string day = now.DayOfWeek.ToString().ToLowerInvariant();
-            int before = BackUpStarts();
-
+            day = now.DayOfWeek.ToString().ToLowerInvariant();
             TestRun.WriteSettings("{\"" + day + "Active\":true,\"" + day + "Time\":\"" + now.ToString("HH:mm") + ":00\"}");
             TestRun.Call(Service, "TimerBackUpElapsedEvent", null, null, null);
             for (int i = 0; i < 60 && BackUpStarts() == before; i++)
                 Thread.Sleep(500);
-            Thread.Sleep(3000);
-            int started = BackUpStarts();
-            Assert.True(started > before);
-
-            TestRun.WriteSettings("{\"" + day + "Active\":true,\"" + day + "Time\":\"" + now.AddMinutes(2).ToString("HH:mm") + ":00\"}");
-            TestRun.Call(Service, "TimerBackUpElapsedEvent", null, null, null);
-            Thread.Sleep(8000);
-            Assert.Equal(started, BackUpStarts());
+            Assert.True(BackUpStarts() > before);
         }
 
         /// <summary>
@@ -94,13 +95,16 @@ namespace BackUp.Tests
             string folder = TestRun.NewFolder();
             File.WriteAllText(Path.Combine(folder, "gizli.txt"), "gönderilmez");
             TestRun.WriteSettings("{\"requestTimeforFileBackup\":60}");
-            TestRun.WriteBackUpFiles("[{\"FolderPath\":\"" + folder + "\",\"Extension\":\"txt\",\"RevisionCount\":1}]");
+            string missing = Path.Combine(folder, "olmayan");
+            TestRun.WriteBackUpFiles("[{\"FolderPath\":\"" + folder + "\",\"Extension\":\"txt\",\"RevisionCount\":1},"
+                + "{\"FolderPath\":\"" + missing + "\",\"Extension\":\"txt\",\"RevisionCount\":1}]");
 
             new global::BackUp.Service.FileBackUpTask().Execute(null).Wait();
 
             string store = Path.Combine(TestRun.Vendor, "store");
             Assert.False(Directory.Exists(store) && Directory.GetFiles(store, "gizli.txt", SearchOption.AllDirectories).Any());
-            Assert.Null(BackUpFile.Get().Single().Files);
+            Assert.DoesNotContain(TestRun.VendorLog(), l => l.Contains(missing + " dosya yolu"));
+            Assert.Null(BackUpFile.Get().First().Files);
             Assert.False(Settings.Get().isGettingFileBackup);
         }
     }
