@@ -42,7 +42,7 @@ class Program
 
         try
         {
-            db.ExecuteNonQuery("INSERT INTO Yedek (ID, Ad) VALUES (4, 'yarım'); INSERT INTO Olmayan VALUES (1)");
+            db.ExecuteNonQuery("INSERT INTO Yedek (ID, Ad) SELECT ID + 3, Ad FROM Yedek; INSERT INTO Olmayan SELECT * FROM Yedek");
         }
         catch (Exception ex)
         {

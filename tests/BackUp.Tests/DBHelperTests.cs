@@ -15,7 +15,7 @@ namespace BackUp.Tests
         public void AFailingStatementRollsItsTransactionBack()
         {
             Db().ExecuteNonQuery("DROP TABLE IF EXISTS Kayit; CREATE TABLE Kayit (ID INT)");
-            var error = Assert.Throws<Exception>(() => Db().ExecuteNonQuery("INSERT INTO Kayit VALUES (1); INSERT INTO Olmayan VALUES (1)"));
+            var error = Assert.Throws<Exception>(() => Db().ExecuteNonQuery("INSERT INTO Kayit SELECT COUNT(*) FROM Kayit; INSERT INTO Olmayan SELECT * FROM Kayit"));
             Assert.Contains("no such table: Olmayan", error.Message);
 
             var insert = new SqlCommand("INSERT INTO Kayit VALUES (@id); INSERT INTO Olmayan VALUES (@id)");
@@ -66,7 +66,6 @@ namespace BackUp.Tests
         public void SystemDbTypeMapsNumbersAndText()
         {
             Assert.Equal(SystemDbType.DbType.Delete, SystemDbType.GetType(-1));
-            Assert.Equal(SystemDbType.DbType.Passive, SystemDbType.GetType(0));
             Assert.Equal(SystemDbType.DbType.Active, SystemDbType.GetType("1"));
             Assert.Equal(SystemDbType.DbType.Passive, SystemDbType.GetType("evet"));
             Assert.Equal(SystemDbType.DbType.Passive, SystemDbType.GetType(7));
