@@ -56,22 +56,23 @@ namespace BackUp.Tests
         [Fact]
         public void WeekdayScheduleStartsBackUpAtItsMinuteOnly()
         {
+            void ScheduleAndRunTimer(DateTime at)
+            {
+                string day = at.DayOfWeek.ToString().ToLowerInvariant();
+                TestRun.WriteSettings("{\"" + day + "Active\":true,\"" + day + "Time\":\"" + at.ToString("HH:mm") + ":00\"}");
+                TestRun.Call(Service, "TimerBackUpElapsedEvent", null, null, null);
+            }
+
             // Another minute first: the one-minute timer that OnStart leaves running can start
             // BackUp.BackUp from a Settings.json of the current minute, which only the second half writes.
-            var later = DateTime.Now.AddMinutes(2);
-            string day = later.DayOfWeek.ToString().ToLowerInvariant();
             int before = BackUpStarts();
-            TestRun.WriteSettings("{\"" + day + "Active\":true,\"" + day + "Time\":\"" + later.ToString("HH:mm") + ":00\"}");
-            TestRun.Call(Service, "TimerBackUpElapsedEvent", null, null, null);
+            ScheduleAndRunTimer(DateTime.Now.AddMinutes(2));
             Thread.Sleep(8000);
             Assert.Equal(before, BackUpStarts());
 
             if (DateTime.Now.Second > 45)
                 Thread.Sleep((62 - DateTime.Now.Second) * 1000);
-            var now = DateTime.Now;
-            day = now.DayOfWeek.ToString().ToLowerInvariant();
-            TestRun.WriteSettings("{\"" + day + "Active\":true,\"" + day + "Time\":\"" + now.ToString("HH:mm") + ":00\"}");
-            TestRun.Call(Service, "TimerBackUpElapsedEvent", null, null, null);
+            ScheduleAndRunTimer(DateTime.Now);
             for (int i = 0; i < 60 && BackUpStarts() == before; i++)
                 Thread.Sleep(500);
             Assert.True(BackUpStarts() > before);
