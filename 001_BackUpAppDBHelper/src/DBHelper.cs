@@ -43,6 +43,7 @@ namespace BackUp.App.DBHelper
         public DBHelper(SqlCommand sq)
         {
             this.sq = sq;
+            this.Cnn = sq.Connection;
         }
 
         /// <summary>
@@ -305,7 +306,6 @@ namespace BackUp.App.DBHelper
                 // The command must already have an open connection, because this overload does not
                 // call OpenCnn.
                 dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-                dr.Read();
             }
             catch (Exception ex)
             {

@@ -9,7 +9,8 @@ namespace BackUp.Tests
 {
     public class DBHelperTests
     {
-        private static DBHelper Db() => new DBHelper(new ConnectionString { Connection = "Data Source=127.0.0.1,14330;Initial Catalog=dbhelper;User Id=sa;Password=test" });
+        private const string ConnectionText = "Data Source=127.0.0.1,14330;Initial Catalog=dbhelper;User Id=sa;Password=test";
+        private static DBHelper Db() => new DBHelper(new ConnectionString { Connection = ConnectionText });
 
         [Fact]
         public void AFailingStatementRollsItsTransactionBack()
@@ -54,6 +55,18 @@ namespace BackUp.Tests
             Assert.Equal(2, set.Tables.Count);
             Assert.Equal(1, set.Tables[0].Rows[0]["Bir"]);
             Assert.Equal(2.5, set.Tables[1].Rows[0]["Boyut"]);
+        }
+
+        [Fact]
+        public void CreateSqlDataReaderOfACommandGivesEveryRow()
+        {
+            var connection = new SqlConnection(ConnectionText);
+            connection.Open();
+            var names = new System.Collections.Generic.List<string>();
+            using (SqlDataReader reader = Db().CreateSqlDataReader(new SqlCommand("SELECT 'muhasebe' UNION ALL SELECT 'stok'", connection)))
+                while (reader.Read())
+                    names.Add(reader.GetString(0));
+            Assert.Equal(new[] { "muhasebe", "stok" }, names);
         }
 
         [Fact]
