@@ -239,6 +239,7 @@ namespace BackUp.App.Library.Data.Settings
                             local.wednesdayTime2 = setting.wednesdayTime2;
 
                             BackUp.App.Library.Data.Settings.Settings.Set(local);
+                            local = Data.Settings.Settings.Get();
 
                             BackUp.App.Library.Domain.ApiPostData licence = new Domain.ApiPostData();
                             licence.Url = "log/insert";
