@@ -235,8 +235,8 @@ namespace BackUp.BackUp
 
 
 
-
-                            Process.Start(exePath + @"\BackUp.Online.exe", date + ".zip" + " " + s.localBackUpPath1.Replace(date + "\\", ""));
+                            // The folder goes in quotes, and its closing backslash is doubled so that it does not escape the quote.
+                            Process.Start(exePath + @"\BackUp.Online.exe", date + ".zip" + " \"" + s.localBackUpPath1.Replace(date + "\\", "").TrimEnd('\\') + "\\\\\"");
                         }
                         catch (Exception cx)
                         {
