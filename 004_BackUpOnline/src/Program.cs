@@ -78,7 +78,8 @@ namespace BackUp.Online
                                 Settings.Set(set);
                                 set = Settings.Get();
                                 System.Threading.Thread.Sleep(30000);
-                                Environment.Exit(0);
+                                if (!set.ftp)
+                                    Environment.Exit(0);
                             }
                         }
                     }
@@ -189,7 +190,7 @@ namespace BackUp.Online
                 request.ReadWriteTimeout = 300000;
                 request.Timeout = 300000;
                 request.KeepAlive = true;
-                request.Credentials = new NetworkCredential(username.ToLower(), password.ToLower());
+                request.Credentials = Cloud ? new NetworkCredential(username.ToLower(), password.ToLower()) : new NetworkCredential(username, password);
                 s = request.GetRequestStream();
                 byte[] buffer = new byte[8092];
                 int read;
@@ -214,7 +215,8 @@ namespace BackUp.Online
                 }
                 finally
                 {
-                    code = FtpStatusCode.ClosingData;
+                    if (code != FtpStatusCode.Undefined)
+                        code = FtpStatusCode.ClosingData;
                 }
             }
             catch (Exception hata)
@@ -223,6 +225,11 @@ namespace BackUp.Online
                     SendLog(App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamiyor, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Error);
                 else
                     SendLog(App.Library.Types.Logs.Type.FtpUzerineAktarimYapilamiyor, "#" + DestFile + "# " + code.ToString() + ", " + hata.Message + ". " + StatusDescription, null, LogType.Type.Error);
+            }
+            finally
+            {
+                if (fs != null)
+                    fs.Close();
             }
             return code;
         }
