@@ -61,7 +61,7 @@ namespace BackUp.Service
                             var filterFileExcludeList = "exe,dll,tmp";
                             for (int i = 0; i < backupfile.Extension.Split(',').Length; i++)
                             {
-                                if (filterFileExcludeList.Where(p => p.ToString() == backupfile.Extension.Split(',')[i]).Count() == 0)
+                                if (filterFileExcludeList.Split(',').Where(p => p.ToString() == backupfile.Extension.Split(',')[i]).Count() == 0)
                                     ext = ext + backupfile.Extension.Split(',')[i] + ",";
                             }
 
@@ -150,7 +150,7 @@ namespace BackUp.Service
                         }
                         else
                         {
-                            SendLog(setting.hardwareKey, setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, backupfile.FolderPath + " dosya yolu bulunamıyor.", backupfile.FolderPath + " dosya yolu bulunamıyor.", BackUp.App.Library.Types.LogType.Type.Error);
+                            SendLog(Library.DecriptAES(setting.hardwareKey, "AES_KEY_PLACEHOLDER"), setting.licenceKey, BackUp.App.Library.Types.Logs.Type.BelirtilenKlasorDosyaYedeklemeIcinKullanilamiyor, backupfile.FolderPath + " dosya yolu bulunamıyor.", backupfile.FolderPath + " dosya yolu bulunamıyor.", BackUp.App.Library.Types.LogType.Type.Error);
                         }
                     }
                     //işlemler bitti

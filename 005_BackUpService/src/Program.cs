@@ -24,7 +24,7 @@ namespace BackUp.Service
             try
             {
               
-                file_backup_task();
+                file_backup_task().ContinueWith(t => EventLog.WriteEntry("BackUp.Service", t.Exception.InnerException.Message), TaskContinuationOptions.OnlyOnFaulted);
                 var ServicesToRun = new ServiceBase[]
                  {
                     new SelfHostService()

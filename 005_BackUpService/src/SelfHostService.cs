@@ -77,7 +77,7 @@ namespace BackUp.Service
                 {
                     SendLog(Library.DecriptAES(_lisans.hardwareKey, "AES_KEY_PLACEHOLDER"), _lisans.licenceKey, BackUp.App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bulut üzerine aktarım yapılamadı 1 defa tekrar deneniyor." + "#" + _Settings.backUpFile + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", Types.LogType.Type.Error);
 
-                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.Online.exe", _Settings.backUpFile + " " +_Settings.localBackUpPath1 + "/");
+                    Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.Online.exe", "\"" + _Settings.backUpFile + "\" \"" +_Settings.localBackUpPath1 + "/\"");
                 }
                 else if (_Settings.backUpStatus != 0 )
                 {

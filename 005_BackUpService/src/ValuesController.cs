@@ -15,25 +15,26 @@ namespace BackUp.Service
         {
            
             ApiResult result = new ApiResult();
-            LongRunningOperationAsync(postdata);
-            result.status = HttpStatusCode.OK;
+            result.status = LongRunningOperationAsync(postdata).status;
             return result;
         }
 
        
 
 
-        public void LongRunningOperationAsync(ApiPostData data)
+        public ApiResult LongRunningOperationAsync(ApiPostData data)
         {
+            var sonuc = new ApiResult();
             try
             {             
-                var sonuc = new ApiRequest().Rest<ApiResult>(data ,Program.Secure_Url + data.Url, HttpMethod.Post);
+                sonuc = new ApiRequest().Rest<ApiResult>(data ,Program.Secure_Url + data.Url, HttpMethod.Post);
 
             }
             catch
             {
                 
             }
+            return sonuc;
         }
 
     }

@@ -46,11 +46,29 @@ namespace BackUp.Tests
                 var answer = new HttpClient().PostAsync("http://localhost:9001/api/values", body).Result;
                 Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
                 Assert.Contains(TestRun.VendorLog(), l => l.Contains(mark));
+
+                var unknown = new StringContent("{\"Url\":\"olmayan\"}", Encoding.UTF8, "application/json");
+                Assert.Contains("\"status\":404", new HttpClient().PostAsync("http://localhost:9001/api/values", unknown).Result.Content.ReadAsStringAsync().Result);
             }
             finally
             {
                 TestRun.Call(Service, "OnStop", service);
             }
+        }
+
+        [Fact]
+        public void PendingUploadStartsBackUpOnlineWithItsFileAndFolder()
+        {
+            string work = TestRun.NewFolder(), folder = Path.Combine(work, "yedek klasoru");
+            TestRun.WriteSettings("{\"backUpStatus\":3,\"backUpFile\":\"18.12.2026.10.00.zip\",\"localBackUpPath1\":\"" + folder + "\"}");
+            TestRun.Call(Service, "TimerBasla", null);
+
+            // BackUp.Online waits 10 s after its licence is refused; its command line is read meanwhile.
+            string[] commandLine = null;
+            for (int i = 0; i < 100 && commandLine == null; i++, Thread.Sleep(100))
+                commandLine = Directory.GetDirectories("/proc").Select(p => File.Exists(p + "/cmdline") ? File.ReadAllText(p + "/cmdline") : "")
+                    .Where(c => c.Contains(work)).Select(c => c.TrimEnd('\0').Split('\0')).FirstOrDefault();
+            Assert.Equal(new[] { "18.12.2026.10.00.zip", folder + "/" }, commandLine.SkipWhile(a => !a.EndsWith("BackUp.Online.exe")).Skip(1));
         }
 
         [Fact]
