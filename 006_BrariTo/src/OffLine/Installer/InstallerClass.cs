@@ -79,6 +79,7 @@ namespace OffLine.Installer
                 }
                 else
                 {
+                    registryKey.Close();
                     registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(runKey, true);
                     registryKey.DeleteValue(AppName, false);
                     registryKey.Close();
@@ -87,6 +88,13 @@ namespace OffLine.Installer
             catch (Exception ex)
             {
                 MessageBox.Show("UYGULAMAYI YÖNETİCİ OLARAK ÇALIŞTIRMANIZ GEREKMEKTEDİR");
+            }
+            finally
+            {
+                if (registryKey != null)
+                    registryKey.Close();
+                if (registryKeyU != null)
+                    registryKeyU.Close();
             }
         }
     }
