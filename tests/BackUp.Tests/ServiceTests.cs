@@ -64,9 +64,14 @@ namespace BackUp.Tests
             TestRun.Call(Service, "TimerBasla", null);
 
             // BackUp.Online waits 10 s after its licence is refused; its command line is read meanwhile.
+            string ReadCommandLine(string process)
+            {
+                try { return File.ReadAllText(process + "/cmdline"); }
+                catch (Exception) { return ""; } // the process has ended since /proc was listed
+            }
             string[] commandLine = null;
             for (int i = 0; i < 100 && commandLine == null; i++, Thread.Sleep(100))
-                commandLine = Directory.GetDirectories("/proc").Select(p => File.Exists(p + "/cmdline") ? File.ReadAllText(p + "/cmdline") : "")
+                commandLine = Directory.GetDirectories("/proc").Select(ReadCommandLine)
                     .Where(c => c.Contains(work)).Select(c => c.TrimEnd('\0').Split('\0')).FirstOrDefault();
             Assert.Equal(new[] { "18.12.2026.10.00.zip", folder + "/" }, commandLine.SkipWhile(a => !a.EndsWith("BackUp.Online.exe")).Skip(1));
         }
