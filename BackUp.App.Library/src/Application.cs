@@ -63,10 +63,9 @@ namespace BackUp.App.Library
             {
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(Url);
                 webRequest.Method = Method;
-                string request = _request;
-                byte[] bytes = Encoding.UTF8.GetBytes(request);
+                byte[] bytes = Encoding.UTF8.GetBytes(_request);
                 webRequest.ContentType = ContentType;
-                webRequest.ContentLength = (long)bytes.Length;
+                webRequest.ContentLength = bytes.Length;
                 Stream requestStream = webRequest.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();

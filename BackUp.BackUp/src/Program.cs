@@ -112,14 +112,7 @@ namespace BackUp.BackUp
                     {
                         foreach (var item in s.dataBase.Split(','))
                         {
-                            string db = item.ToString();
-
-
-
-
-
-
-                            istisnaDataBaseler += ",'" + db.Replace("'", "''") + "'";
+                            istisnaDataBaseler += ",'" + item.Replace("'", "''") + "'";
                         }
                     }
 
@@ -184,7 +177,7 @@ namespace BackUp.BackUp
                     {
                         command.Connection.Open();
 
-                        var k = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
 
 
                         ApiRequest rq2 = new ApiRequest();
@@ -354,7 +347,6 @@ namespace BackUp.BackUp
         public static void SendLog(Types.Logs.Type Code, string Content, string ClientComment, Types.LogType.Type Type)
         {
             ApiPostData postData = new ApiPostData();
-            new Log();
 
             postData.content = Content;
             postData.contentType = Type;

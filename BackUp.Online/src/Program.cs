@@ -38,7 +38,7 @@ namespace BackUp.Online
                 {
                     set = Settings.Get();
                     set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatusType.Type.BulutUzerineAktariliyor;
-                    set.backUpFile = (args[0]);
+                    set.backUpFile = args[0];
                     Settings.Set(set);
                     set = Settings.Get();
                     Console.WriteLine("Sending Files...");
@@ -74,7 +74,7 @@ namespace BackUp.Online
                             {
                                 SendLog(App.Library.Types.Logs.Type.BulutUzerineBasariylaEklendi, "Bulut üzerine başarıyla eklendi.", "Bulut üzerine başarıyla eklendi", LogType.Type.Process);
                                 set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatusType.Type.Baslangic;
-                                set.backUpFile = (args[0]);
+                                set.backUpFile = args[0];
                                 Settings.Set(set);
                                 set = Settings.Get();
                                 System.Threading.Thread.Sleep(30000);
@@ -110,7 +110,7 @@ namespace BackUp.Online
                             }
                             SendLog(App.Library.Types.Logs.Type.FtpUzerineBasariylaEklendi, "Ftp üzerine başarıyla eklendi.", "Ftp üzerine başarıyla eklendi", LogType.Type.Process);
                             set.backUpStatus = (int)BackUp.App.Library.Types.BackUpStatusType.Type.Baslangic;
-                            set.backUpFile = (args[0]);
+                            set.backUpFile = args[0];
                             Settings.Set(set);
                             set = Settings.Get();
                             System.Threading.Thread.Sleep(30000);
@@ -144,7 +144,6 @@ namespace BackUp.Online
         public static void SendLog(App.Library.Types.Logs.Type Code, string Content, string ClientComment, LogType.Type Type)
         {
             App.Library.Domain.ApiPostData postdata = new App.Library.Domain.ApiPostData();
-            App.Library.Domain.Log log = new App.Library.Domain.Log();
             postdata.content = Content;
             postdata.contentType = Type;
             postdata.hardwareKey = HardwareKey;

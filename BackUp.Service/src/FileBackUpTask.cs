@@ -61,7 +61,7 @@ namespace BackUp.Service
                             var filterFileExcludeList = "exe,dll,tmp";
                             for (int i = 0; i < backupfile.Extension.Split(',').Length; i++)
                             {
-                                if (filterFileExcludeList.Split(',').Where(p => p.ToString() == backupfile.Extension.Split(',')[i]).Count() == 0)
+                                if (filterFileExcludeList.Split(',').Where(p => p == backupfile.Extension.Split(',')[i]).Count() == 0)
                                     ext = ext + backupfile.Extension.Split(',')[i] + ",";
                             }
 
@@ -69,8 +69,8 @@ namespace BackUp.Service
                             backupfile.Extension = ext;
                             for (int i = 0; i < files.Count; i++)
                             {
-                                if (backupfile.Extension.Split(',').Where(P => "." + P.ToString().ToLower() == Path.GetExtension(files[i]).ToLower() || backupfile.Extension == "*,").Count() == 0
-                                    || filterFileExcludeList.Split(',').Where(P => "." + P.ToString() == Path.GetExtension(files[i]).ToLower()).Count() > 0)
+                                if (backupfile.Extension.Split(',').Where(P => "." + P.ToLower() == Path.GetExtension(files[i]).ToLower() || backupfile.Extension == "*,").Count() == 0
+                                    || filterFileExcludeList.Split(',').Where(P => "." + P == Path.GetExtension(files[i]).ToLower()).Count() > 0)
                                 {
                                     files.Remove(files[i]);
                                     i--;
@@ -97,7 +97,7 @@ namespace BackUp.Service
                                                 { 
                                                     //değiştirilmiş dosya tekrar gönderilecek
                                                    
-                                                    var fileName = backupfile.FolderPath.Split('\\').LastOrDefault().ToString() + itemfiles.Replace("\\" + Path.GetFileName(itemfiles), "").Replace(backupfile.FolderPath, "");                                              
+                                                    var fileName = backupfile.FolderPath.Split('\\').LastOrDefault() + itemfiles.Replace("\\" + Path.GetFileName(itemfiles), "").Replace(backupfile.FolderPath, "");                                              
 
                                                     if (ApiRequest.BackUpFile(Datetime, setting, itemfiles, fileName, File.ReadAllBytes(itemfiles), backupfile.RevisionCount))
                                                     {
@@ -109,7 +109,7 @@ namespace BackUp.Service
                                             else
                                             {
                                                 //dosya daha once gönderilmemiş ise                                            
-                                                var fileName = backupfile.FolderPath.Split('\\').LastOrDefault().ToString() + itemfiles.Replace("\\" + Path.GetFileName(itemfiles), "").Replace(backupfile.FolderPath, "");
+                                                var fileName = backupfile.FolderPath.Split('\\').LastOrDefault() + itemfiles.Replace("\\" + Path.GetFileName(itemfiles), "").Replace(backupfile.FolderPath, "");
                                                 
                                               
 
@@ -125,7 +125,7 @@ namespace BackUp.Service
                                         {
                                             //seçilen dosyalardan herhangi bire dosya yedeklenmemiş ise
                                           
-                                                var fileName = backupfile.FolderPath.Split('\\').LastOrDefault().ToString() + itemfiles.Replace("\\" + Path.GetFileName(itemfiles), "").Replace(backupfile.FolderPath, "");
+                                                var fileName = backupfile.FolderPath.Split('\\').LastOrDefault() + itemfiles.Replace("\\" + Path.GetFileName(itemfiles), "").Replace(backupfile.FolderPath, "");
                                                 var file = File.ReadAllBytes(itemfiles);
 
                                                 if (ApiRequest.BackUpFile(Datetime, setting, itemfiles, fileName,file, backupfile.RevisionCount))
@@ -195,15 +195,12 @@ namespace BackUp.Service
         {
             ApiPostData _Log = new ApiPostData();
 
-            Log log = new Log();
             _Log.content = Content;
-            _Log.contentType = BackUp.App.Library.Types.LogType.Type.Error;
             _Log.hardwareKey = HardwareKey;
             _Log.code = Code;
             _Log.licenceKey = LicenceKey;
             _Log.clientContent = ClientComment;
             _Log.Url = "log/insert";
-            _Log.code = Code;
             _Log.contentType = Type;
             new ApiRequest().Rest<ApiResult>(_Log, Program.Secure_Url + "log/insert", HttpMethod.Post);
         }

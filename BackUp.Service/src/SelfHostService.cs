@@ -269,7 +269,6 @@ namespace BackUp.Service
                 var msg = "";
                 var _lisans = new BackUp.App.Library.Data.Licence().Control(ref msg);
                 var _ApiPostData = new Domain.ApiPostData();
-                Domain.Log log = new Domain.Log();
                 _ApiPostData.content = HATA.Message;
                 _ApiPostData.contentType = Types.LogType.Type.Error;
                 _ApiPostData.hardwareKey = Library.DecriptAES(_lisans.hardwareKey, "AES_KEY_PLACEHOLDER");
@@ -288,15 +287,12 @@ namespace BackUp.Service
         {
             Domain.ApiPostData _Log = new Domain.ApiPostData();
 
-            Domain.Log log = new Domain.Log();
             _Log.content = Content;
-            _Log.contentType = Types.LogType.Type.Error;
             _Log.hardwareKey = HardwareKey;
             _Log.licenceKey = LicenceKey;
             _Log.code = Code;
             _Log.clientContent = ClientComment;
             _Log.Url = "log/insert";
-            _Log.code = Code;
             _Log.contentType = Type;
             new ApiRequest().Rest<Domain.ApiResult>(_Log, Program.Secure_Url + "log/insert", HttpMethod.Post);
         }

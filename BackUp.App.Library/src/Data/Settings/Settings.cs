@@ -47,7 +47,7 @@ namespace BackUp.App.Library.Data.Settings
         public static void AddFile(string Folder, string FullPath, bool Transfer, DateTime? TransferDate, DateTime DateModified)
         {
 
-            string FilePath = FullPath.Replace("\\" + System.IO.Path.GetFileName(FullPath), "").ToString();
+            string FilePath = FullPath.Replace("\\" + System.IO.Path.GetFileName(FullPath), "");
             List<BackUp.App.Library.Domain.BackUpFile> backUpFiles = Get();
 
             foreach (var item in backUpFiles)
