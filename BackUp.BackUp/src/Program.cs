@@ -87,7 +87,7 @@ namespace BackUp.BackUp
                 if (lisans.status == Types.DbType.Type.Active)
                 {
                     var s = global::BackUp.App.Library.Data.Settings.Settings.Get();
-                    s.backUpStatus = 1;
+                    s.backUpStatus = (int)Types.BackUpStatusType.Type.SqlYedekAliniyor;
                     global::BackUp.App.Library.Data.Settings.Settings.Set(s);
 
 
@@ -189,7 +189,7 @@ namespace BackUp.BackUp
                         rq2.Rest<ApiResult>(x, Secure_Url + "licence/LastBackUpFileSize", System.Net.Http.HttpMethod.Post);
 
 
-                        s.backUpStatus = 2;
+                        s.backUpStatus = (int)Types.BackUpStatusType.Type.YedeklerSikistiriliyor;
                         s.backUpFile = date + ".zip";
                         s.localBackUpPath1 = s.localBackUpPath1.Replace("\\" + date + "\\", "");
 

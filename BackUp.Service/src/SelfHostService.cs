@@ -73,13 +73,13 @@ namespace BackUp.Service
                 var msg = "";
                 var _lisans = new BackUp.App.Library.Data.Licence().Control(ref msg);
                 var _Settings = App.Library.Data.Settings.Settings.Get();
-                if (_Settings.backUpStatus == 3)
+                if (_Settings.backUpStatus == (int)Types.BackUpStatusType.Type.BulutUzerineAktariliyor)
                 {
                     SendLog(Library.DecriptAES(_lisans.hardwareKey, "AES_KEY_PLACEHOLDER"), _lisans.licenceKey, BackUp.App.Library.Types.Logs.Type.BulutUzerineAktarimYapilamadiTekrarDeneniyor, "Bulut üzerine aktarım yapılamadı 1 defa tekrar deneniyor." + "#" + _Settings.backUpFile + "#", "Bulut üzerine aktarım yapılamadı tekrar deneniyor.", Types.LogType.Type.Error);
 
                     Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.Online.exe", "\"" + _Settings.backUpFile + "\" \"" +_Settings.localBackUpPath1 + "/\"");
                 }
-                else if (_Settings.backUpStatus != 0 )
+                else if (_Settings.backUpStatus != (int)Types.BackUpStatusType.Type.Baslangic)
                 {
                     Process.Start(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Program)).Location) + "\\BackUp.BackUp.exe");
                 }
