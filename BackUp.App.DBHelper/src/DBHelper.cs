@@ -234,10 +234,10 @@ namespace BackUp.App.DBHelper
             DataSet ds = new DataSet();
             try
             {
-                SqlCommand someCommand = CreateSqlCommand(sSQL);
-                SqlDataAdapter s = CreateSqlAdapter(someCommand);
+                SqlCommand sqlCommand = CreateSqlCommand(sSQL);
+                SqlDataAdapter sqlDataAdapter = CreateSqlAdapter(sqlCommand);
                 // Each result set of a batch becomes its own table in the DataSet.
-                s.Fill(ds);
+                sqlDataAdapter.Fill(ds);
                 CloseCnn();
             }
             catch (Exception ex)
@@ -258,8 +258,8 @@ namespace BackUp.App.DBHelper
             SqlCMD.CommandTimeout = SQLCommandTimeout;
             try
             {
-                SqlDataAdapter s = CreateSqlAdapter(SqlCMD);
-                s.Fill(ds);
+                SqlDataAdapter sqlDataAdapter = CreateSqlAdapter(SqlCMD);
+                sqlDataAdapter.Fill(ds);
                 CloseCnn();
             }
             catch (Exception ex)
@@ -320,15 +320,15 @@ namespace BackUp.App.DBHelper
         /// <param name="sSQL">SQL parametresi olarak gönderilebilir.</param>
         public void ExecuteNonQuery(string sSQL)
         {
-            SqlCommand someCommand = CreateSqlCommand(sSQL);
-            someCommand.Connection = Cnn;
+            SqlCommand sqlCommand = CreateSqlCommand(sSQL);
+            sqlCommand.Connection = Cnn;
             // Every statement runs in its own transaction, committed only if execution finishes
             // without an exception.
             SqlTransaction tran = Cnn.BeginTransaction();
-            someCommand.Transaction = tran;
+            sqlCommand.Transaction = tran;
             try
             {
-                someCommand.ExecuteNonQuery();
+                sqlCommand.ExecuteNonQuery();
                 tran.Commit();
             }
             catch (Exception ex)
@@ -381,15 +381,15 @@ namespace BackUp.App.DBHelper
         public string ExecuteScalar(string sSQL)
         {
             object obj = null;
-            SqlCommand someCommand = CreateSqlCommand(sSQL);
-            someCommand.Connection = Cnn;
+            SqlCommand sqlCommand = CreateSqlCommand(sSQL);
+            sqlCommand.Connection = Cnn;
             // A scalar query also runs inside a transaction, so any writes it makes are committed
             // or rolled back together.
             SqlTransaction tran = Cnn.BeginTransaction();
-            someCommand.Transaction = tran;
+            sqlCommand.Transaction = tran;
             try
             {
-                obj = someCommand.ExecuteScalar();
+                obj = sqlCommand.ExecuteScalar();
                 tran.Commit();
             }
             catch (Exception ex)

@@ -80,10 +80,10 @@ namespace BackUp.App.Library
                             FileName = System.IO.Path.GetFileName(FilePath)
                         };
 
-                        var ss = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                        var fileStream = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                         string fileName = System.IO.Path.GetFileNameWithoutExtension(FilePath) + System.IO.Path.GetExtension(FilePath);
 
-                        formData.Add(new StreamContent(ss), "file", fileName);
+                        formData.Add(new StreamContent(fileStream), "file", fileName);
                         formData.Add(new StringContent(data.licenceKey.ToString()), "LicenceKey");
                         formData.Add(new StringContent(data.hardwareKey.ToString()), "HardwareKey");
                         formData.Add(new StringContent(FilePath), "FilePath");
@@ -94,9 +94,9 @@ namespace BackUp.App.Library
                         var response = new Domain.ApiResult();
 
 
-                        var responseTask = client.PostAsync("/api/filebackup/filebackup", formData).GetAwaiter().GetResult();
+                        var responseMessage = client.PostAsync("/api/filebackup/filebackup", formData).GetAwaiter().GetResult();
 
-                        var jsonString = responseTask.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                        var jsonString = responseMessage.Content.ReadAsStringAsync().GetAwaiter().GetResult();
 
                         response = JsonConvert.DeserializeObject<Domain.ApiResult>(jsonString);
 

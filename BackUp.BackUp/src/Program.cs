@@ -86,21 +86,21 @@ namespace BackUp.BackUp
 
                 if (lisans.status == Types.DbType.Type.Active)
                 {
-                    var s = global::BackUp.App.Library.Data.Settings.Settings.Get();
-                    s.backUpStatus = (int)Types.BackUpStatusType.Type.SqlYedekAliniyor;
-                    global::BackUp.App.Library.Data.Settings.Settings.Set(s);
+                    var settings = global::BackUp.App.Library.Data.Settings.Settings.Get();
+                    settings.backUpStatus = (int)Types.BackUpStatusType.Type.SqlYedekAliniyor;
+                    global::BackUp.App.Library.Data.Settings.Settings.Set(settings);
 
 
 
-                    s = global::BackUp.App.Library.Data.Settings.Settings.Get();
-                    oldLocalPath = s.localBackUpPath1;
+                    settings = global::BackUp.App.Library.Data.Settings.Settings.Get();
+                    oldLocalPath = settings.localBackUpPath1;
 
 
-                    s.localBackUpPath1 = s.localBackUpPath1 + "\\" + date + "\\";
+                    settings.localBackUpPath1 = settings.localBackUpPath1 + "\\" + date + "\\";
 
-                    if (!Directory.Exists(s.localBackUpPath1))
+                    if (!Directory.Exists(settings.localBackUpPath1))
                     {
-                        Directory.CreateDirectory(s.localBackUpPath1);
+                        Directory.CreateDirectory(settings.localBackUpPath1);
                     }
 
 
@@ -108,9 +108,9 @@ namespace BackUp.BackUp
 
                     string istisnaDataBaseler = "'master','tempdb','model','msdb'";
 
-                    if (!string.IsNullOrEmpty(s.dataBase))
+                    if (!string.IsNullOrEmpty(settings.dataBase))
                     {
-                        foreach (var item in s.dataBase.Split(','))
+                        foreach (var item in settings.dataBase.Split(','))
                         {
                             istisnaDataBaseler += ",'" + item.Replace("'", "''") + "'";
                         }
@@ -120,7 +120,7 @@ namespace BackUp.BackUp
                     var dataTableCommands = "SELECT name FROM master.dbo.sysdatabases WHERE name not IN(" + istisnaDataBaseler + ")";
 
                     var tableConnection = new SqlConnection();
-                    tableConnection.ConnectionString = "Data Source=" + s.sqlServerAddress + ";Initial Catalog=master;User Id=" + s.sqlUserName + ";Password=" + s.sqlPassword;
+                    tableConnection.ConnectionString = "Data Source=" + settings.sqlServerAddress + ";Initial Catalog=master;User Id=" + settings.sqlUserName + ";Password=" + settings.sqlPassword;
 
                     var dbTable = new DataTable();
 
@@ -140,13 +140,13 @@ namespace BackUp.BackUp
                     }
 
 
-                    string gender = "";
+                    string dataBaseNames = "";
 
                     foreach (DataRow row in dbTable.Rows)
                     {
-                        gender = gender + row[0].ToString() + ",";
+                        dataBaseNames = dataBaseNames + row[0].ToString() + ",";
                     }
-                    SendLog(Types.Logs.Type.YedeklemeBaslatiliyor, "Yedekleme başlatılıyor (" + gender + ")", "Yedekleme başlatılıyor.(" + gender + ")", Types.LogType.Type.Process);
+                    SendLog(Types.Logs.Type.YedeklemeBaslatiliyor, "Yedekleme başlatılıyor (" + dataBaseNames + ")", "Yedekleme başlatılıyor.(" + dataBaseNames + ")", Types.LogType.Type.Process);
                     var execCommands = "DECLARE @name VARCHAR(50) ";
                     execCommands = execCommands + "DECLARE @path VARCHAR(256) ";
                     execCommands = execCommands + "DECLARE @fileName VARCHAR(256) ";
@@ -158,7 +158,7 @@ namespace BackUp.BackUp
                     execCommands = execCommands + "FETCH NEXT FROM db_cursor INTO @name ";
                     execCommands = execCommands + "WHILE @@FETCH_STATUS = 0 ";
                     execCommands = execCommands + "BEGIN ";
-                    execCommands = execCommands + "SET @fileName = '" + s.localBackUpPath1.Replace("'", "''") + "' + @name+'.BAK' ";
+                    execCommands = execCommands + "SET @fileName = '" + settings.localBackUpPath1.Replace("'", "''") + "' + @name+'.BAK' ";
                     execCommands = execCommands + "BACKUP DATABASE @name TO DISK = @fileName ";
                     execCommands = execCommands + "FETCH NEXT FROM db_cursor INTO @name ";
                     execCommands = execCommands + "END ";
@@ -166,7 +166,7 @@ namespace BackUp.BackUp
                     execCommands = execCommands + "DEALLOCATE db_cursor ";
 
                     var commandConnection = new SqlConnection();
-                    commandConnection.ConnectionString = "Data Source=" + s.sqlServerAddress + ";Initial Catalog=master;User Id=" + s.sqlUserName + ";Password=" + s.sqlPassword;
+                    commandConnection.ConnectionString = "Data Source=" + settings.sqlServerAddress + ";Initial Catalog=master;User Id=" + settings.sqlUserName + ";Password=" + settings.sqlPassword;
 
                     SqlCommand command = new SqlCommand(execCommands, commandConnection);
                     command.CommandType = CommandType.Text;
@@ -181,40 +181,40 @@ namespace BackUp.BackUp
 
 
                         ApiRequest rq2 = new ApiRequest();
-                        var x = new
+                        var backUpFileSize = new
                         {
                             licenceKey = lisans.licenceKey.ToString(),
-                            filesize = GetDirectorySize(s.localBackUpPath1).ToString()
+                            filesize = GetDirectorySize(settings.localBackUpPath1).ToString()
                         };
-                        rq2.Rest<ApiResult>(x, Secure_Url + "licence/LastBackUpFileSize", System.Net.Http.HttpMethod.Post);
+                        rq2.Rest<ApiResult>(backUpFileSize, Secure_Url + "licence/LastBackUpFileSize", System.Net.Http.HttpMethod.Post);
 
 
-                        s.backUpStatus = (int)Types.BackUpStatusType.Type.YedeklerSikistiriliyor;
-                        s.backUpFile = date + ".zip";
-                        s.localBackUpPath1 = s.localBackUpPath1.Replace("\\" + date + "\\", "");
+                        settings.backUpStatus = (int)Types.BackUpStatusType.Type.YedeklerSikistiriliyor;
+                        settings.backUpFile = date + ".zip";
+                        settings.localBackUpPath1 = settings.localBackUpPath1.Replace("\\" + date + "\\", "");
 
-                        global::BackUp.App.Library.Data.Settings.Settings.Set(s);
+                        global::BackUp.App.Library.Data.Settings.Settings.Set(settings);
 
-                        s.localBackUpPath1 = s.localBackUpPath1 + "\\" + date + "\\";
+                        settings.localBackUpPath1 = settings.localBackUpPath1 + "\\" + date + "\\";
 
                         SendLog(Types.Logs.Type.YedeklemeSqlSunucuTarafındaTamamlandi, "Yedekleme sql sunucu tarafında tamamlandı.", "Yedekleme sql sunucu tarafında tamamlandı.", Types.LogType.Type.Process);
 
-                        SendLog(Types.Logs.Type.AlinanYedeklerSikistiriliyor, "Alınan yedekler sıkıştırılıyor.", "Alınan yedekler sıkıştırılıyor.", Types.LogType.Type.Process);
+                        SendLog(Types.Logs.Type.AlinanYedeklerSikistiriliyor, "Alınan yedekler settingsıkıştırılıyor.", "Alınan yedekler settingsıkıştırılıyor.", Types.LogType.Type.Process);
 
-                        ZipFile.CreateFromDirectory(s.localBackUpPath1, s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", CompressionLevel.Optimal, false);
+                        ZipFile.CreateFromDirectory(settings.localBackUpPath1, settings.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", CompressionLevel.Optimal, false);
 
-                        SendLog(Types.Logs.Type.AlinanBackuplarSikistirildi, "Alınan backuplar sıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Process);
+                        SendLog(Types.Logs.Type.AlinanBackuplarSikistirildi, "Alınan backuplar settingsıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Process);
 
                         try
                         {
-                            if (s.localBackUpPath2 != null && s.localBackUpPath2 != "" && Directory.Exists(s.localBackUpPath2))
+                            if (settings.localBackUpPath2 != null && settings.localBackUpPath2 != "" && Directory.Exists(settings.localBackUpPath2))
                             {
-                                File.Copy(s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", s.localBackUpPath2 + @"\" + date + ".zip");
+                                File.Copy(settings.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", settings.localBackUpPath2 + @"\" + date + ".zip");
                             }
 
-                            if (s.localBackUpPath3 != null && s.localBackUpPath3 != "" && Directory.Exists(s.localBackUpPath3))
+                            if (settings.localBackUpPath3 != null && settings.localBackUpPath3 != "" && Directory.Exists(settings.localBackUpPath3))
                             {
-                                File.Copy(s.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", s.localBackUpPath3 + @"\" + date + ".zip");
+                                File.Copy(settings.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", settings.localBackUpPath3 + @"\" + date + ".zip");
                             }
                         }
                         catch (Exception cx)
@@ -229,7 +229,7 @@ namespace BackUp.BackUp
 
 
                             // The folder goes in quotes, and its closing backslash is doubled so that it does not escape the quote.
-                            Process.Start(exePath + @"\BackUp.Online.exe", date + ".zip" + " \"" + s.localBackUpPath1.Replace(date + "\\", "").TrimEnd('\\') + "\\\\\"");
+                            Process.Start(exePath + @"\BackUp.Online.exe", date + ".zip" + " \"" + settings.localBackUpPath1.Replace(date + "\\", "").TrimEnd('\\') + "\\\\\"");
                         }
                         catch (Exception cx)
                         {
@@ -240,9 +240,9 @@ namespace BackUp.BackUp
 
                         try
                         {
-                            if (Directory.Exists(s.localBackUpPath1.Replace(date + ".zip", "")))
+                            if (Directory.Exists(settings.localBackUpPath1.Replace(date + ".zip", "")))
                             {
-                                DeleteDirectory(s.localBackUpPath1.Replace(date + ".zip", ""));
+                                DeleteDirectory(settings.localBackUpPath1.Replace(date + ".zip", ""));
                             }
                         }
                         catch (Exception cx)
@@ -265,11 +265,11 @@ namespace BackUp.BackUp
                             var fileCounter = 0;
 
 
-                            if (Files.Count() > s.sqlLocalBackUpDays)
+                            if (Files.Count() > settings.sqlLocalBackUpDays)
                             {
                                 foreach (FileInfo file in Files)
                                 {
-                                    if (fileCounter < Files.Count() - s.sqlLocalBackUpDays)
+                                    if (fileCounter < Files.Count() - settings.sqlLocalBackUpDays)
                                     {
                                         file.Delete();
                                     }
@@ -281,7 +281,7 @@ namespace BackUp.BackUp
                         catch (Exception cx)
                         {
                             EventLog.WriteEntry("BackUp.BackUp", cx.Message);
-                            SendLog(Types.Logs.Type.OtuzGündeneskiolanbackupdosyalarınızsilinemiyor, cx.Message, s.sqlLocalBackUpDays + " Günden eski olan backup dosyalarınız silinemiyor", Types.LogType.Type.Error);
+                            SendLog(Types.Logs.Type.OtuzGündeneskiolanbackupdosyalarınızsilinemiyor, cx.Message, settings.sqlLocalBackUpDays + " Günden eski olan backup dosyalarınız silinemiyor", Types.LogType.Type.Error);
 
 
 
@@ -328,18 +328,18 @@ namespace BackUp.BackUp
 
             Console.ReadLine();
         }
-        private static long GetDirectorySize(string p)
+        private static long GetDirectorySize(string path)
         {
-            string[] a = Directory.GetFiles(p, "*.*");
+            string[] files = Directory.GetFiles(path, "*.*");
 
-            long b = 0;
-            foreach (string name in a)
+            long size = 0;
+            foreach (string name in files)
             {
                 FileInfo info = new FileInfo(name);
-                b += info.Length;
+                size += info.Length;
             }
 
-            return b;
+            return size;
         }
 
         private byte[] bytes = new byte[8192];

@@ -174,7 +174,7 @@ namespace BackUp.Online
         {
 
             FileStream fs = null;
-            Stream s = null;
+            Stream requestStream = null;
             string StatusDescription = "";
             FtpStatusCode code = FtpStatusCode.Undefined;
             string DestFile = "";
@@ -190,16 +190,16 @@ namespace BackUp.Online
                 request.Timeout = 300000;
                 request.KeepAlive = true;
                 request.Credentials = Cloud ? new NetworkCredential(username.ToLower(), password.ToLower()) : new NetworkCredential(username, password);
-                s = request.GetRequestStream();
+                requestStream = request.GetRequestStream();
                 byte[] buffer = new byte[8092];
                 int read;
                 while ((read = fs.Read(buffer, 0, buffer.Length)) != 0)
                 {
-                    s.Write(buffer, 0, read);
+                    requestStream.Write(buffer, 0, read);
                 }
                 try
                 {
-                    s.Close();
+                    requestStream.Close();
                     System.Threading.Thread.Sleep(7000);
                     FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                     StatusDescription = response.StatusDescription;

@@ -15,14 +15,14 @@ namespace BackUp.Service
         {
            
             ApiResult result = new ApiResult();
-            result.status = LongRunningOperationAsync(postdata).status;
+            result.status = Forward(postdata).status;
             return result;
         }
 
        
 
 
-        public ApiResult LongRunningOperationAsync(ApiPostData data)
+        public ApiResult Forward(ApiPostData data)
         {
             var sonuc = new ApiResult();
             try
