@@ -139,9 +139,6 @@ namespace BackUp.App.Library.Data.Settings
                     string m = "";
                     BackUp.App.Library.Domain.Licence.Licence _licence = _Licence.Control(ref m);
                     string hardwarekey = Library.DecriptAES(_licence.hardwareKey, "AES_KEY_PLACEHOLDER");
-                    //C# code for accessing the folder path
-                    string packageFolder = System.IO.Path.GetDirectoryName(
-                    System.Reflection.Assembly.GetAssembly(typeof(Settings)).CodeBase);
                     settingsFileData = File.ReadAllText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + "Settings.json");
 
                     settings = Newtonsoft.Json.JsonConvert.DeserializeObject<BackUp.App.Library.Domain.Settings>(settingsFileData);
