@@ -199,11 +199,11 @@ namespace BackUp.BackUp
 
                         SendLog(Types.Logs.Type.YedeklemeSqlSunucuTarafındaTamamlandi, "Yedekleme sql sunucu tarafında tamamlandı.", "Yedekleme sql sunucu tarafında tamamlandı.", Types.LogType.Type.Process);
 
-                        SendLog(Types.Logs.Type.AlinanYedeklerSikistiriliyor, "Alınan yedekler settingsıkıştırılıyor.", "Alınan yedekler settingsıkıştırılıyor.", Types.LogType.Type.Process);
+                        SendLog(Types.Logs.Type.AlinanYedeklerSikistiriliyor, "Alınan yedekler sıkıştırılıyor.", "Alınan yedekler sıkıştırılıyor.", Types.LogType.Type.Process);
 
                         ZipFile.CreateFromDirectory(settings.localBackUpPath1, settings.localBackUpPath1.Replace(date + "\\", "") + date + ".zip", CompressionLevel.Optimal, false);
 
-                        SendLog(Types.Logs.Type.AlinanBackuplarSikistirildi, "Alınan backuplar settingsıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Process);
+                        SendLog(Types.Logs.Type.AlinanBackuplarSikistirildi, "Alınan backuplar sıkıştırıldı.", "Sıkıştırma işlemi tamamlandı.", Types.LogType.Type.Process);
 
                         try
                         {
